@@ -1,0 +1,4 @@
+namespace WindowsProcessesManager {
+	public interface IProcessMenuItem {
+	}
+}
