@@ -17,6 +17,10 @@ namespace JCMLib {
 		public NotifyIconEx(Icon icon) {
 			niTarget = new NotifyIcon();
 			niTarget.Icon = icon;
+			// Under Mono the NotifyIcon's finalizer removes the icon through its window's thread,
+			// which no longer runs when the process ends, so the end would hang; the icon's window
+			// goes with the process.
+			GC.SuppressFinalize(niTarget);
 		}
 
 		public Icon Icon {
