@@ -44,16 +44,16 @@ namespace WindowsProcessesManager
 		
 		private void Initialize(WpmCore wpmCore, ManagedProcess p, EventHandler onRemoveFromManaged) {
 			p.Target.Refresh(); // to be shure that we select actual information
-			if (p.Target.TotalProcessorTime.Seconds < 3) {
+			if (p.Target.TotalProcessorTime.TotalSeconds < 3) {
 				Icon = Wpm.Icons.ProcessM0;
 			}
-			else if (p.Target.TotalProcessorTime.Seconds < 6) {
+			else if (p.Target.TotalProcessorTime.TotalSeconds < 6) {
 				Icon = Wpm.Icons.ProcessM1;
 			}
-			else if (p.Target.TotalProcessorTime.Seconds < 9) {
+			else if (p.Target.TotalProcessorTime.TotalSeconds < 9) {
 				Icon = Wpm.Icons.ProcessM2;
 			}
-			else if (p.Target.TotalProcessorTime.Seconds < 12) {
+			else if (p.Target.TotalProcessorTime.TotalSeconds < 12) {
 				Icon = Wpm.Icons.ProcessM3;
 			}
 			else {
