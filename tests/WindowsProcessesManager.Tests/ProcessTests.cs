@@ -70,7 +70,7 @@ namespace WindowsProcessesManager.Tests {
 				WpmCore wpm = Tray.Start();
 
 				Child(Manage(wpm, p), "Start New Instance").PerformClick();
-				Assert.Single(Tray.Ids("xclock").Except(before));
+				Assert.Single(Tray.Started("xclock", before));
 			}
 			finally {
 				Tray.Kill(Tray.Ids("xclock").Except(before).Concat(new int[] { p.Id }).ToArray());
@@ -91,14 +91,14 @@ namespace WindowsProcessesManager.Tests {
 				p.Kill();
 				p.WaitForExit();
 				Tray.Tick(wpm);
-				int[] restarted = Tray.Ids("xclock").Except(before).ToArray();
+				int[] restarted = Tray.Started("xclock", before);
 				Assert.Single(restarted);
 				Tray.Kill(restarted);
 
 				restart.PerformClick();
 				Assert.False(restart.Checked);
 				Tray.Tick(wpm);
-				Assert.Empty(Tray.Ids("xclock").Except(before.Concat(restarted)));
+				Assert.Empty(Tray.Started("xclock", before.Concat(restarted).ToArray()));
 			}
 			finally {
 				Tray.Kill(Tray.Ids("xclock").Except(before).Concat(new int[] { p.Id }).ToArray());

@@ -82,6 +82,16 @@ namespace WindowsProcessesManager.Tests {
 			return Process.GetProcessesByName(name).Select(p => p.Id).ToArray();
 		}
 
+		/// <summary>The processes of that name that were not there before, waiting two seconds at most for one to run under its name.</summary>
+		public static int[] Started(string name, int[] before) {
+			int[] started = Ids(name).Except(before).ToArray();
+			for (int i = 0; i < 20 && started.Length == 0; i++) {
+				Thread.Sleep(100);
+				started = Ids(name).Except(before).ToArray();
+			}
+			return started;
+		}
+
 		public static void Kill(params int[] ids) {
 			foreach (int id in ids)
 				try {
