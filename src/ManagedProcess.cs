@@ -55,8 +55,15 @@ namespace WindowsProcessesManager {
 			try {
 				wpm.SetIconMode(Wpm.Icons.Add, "Starting new process " + strProcessName + " instance...");
 				Process p = Process.Start(strProcessFileName, strProcessArgs);
-				p.WaitForInputIdle(1000 * 60);
-				if (p.Responding) {
+				try {
+					p.WaitForInputIdle(1000 * 60);
+				}
+				catch (InvalidOperationException) {
+					// a process without a graphical interface has no input idle state to wait for
+					if (p.HasExited)
+						throw;
+				}
+				if (p.MainWindowHandle == IntPtr.Zero || p.Responding) {
 					wpm.ShowMessage(Wpm.ApplicationName + ": New Instance Started", "Starting new process " + strProcessName + " instance comlete.");
 					return p;
 				}
@@ -81,8 +88,10 @@ namespace WindowsProcessesManager {
 				pTarget.Refresh();
 				if (pTarget.HasExited) {
 					Process np = TryToStartTheProcess(wpm);
-					if (np != null)
+					if (np != null) {
+						pTarget.Dispose();
 						Initialize(np);
+					}
 				}
 			}
 			catch {

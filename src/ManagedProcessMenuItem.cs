@@ -252,7 +252,8 @@ namespace WindowsProcessesManager
 		
 		// Start New
 		private void OnStartNewClick(object sender, EventArgs e) {
-			pmManagedProcess.TryToStartTheProcess(wpm);
+			using (pmManagedProcess.TryToStartTheProcess(wpm)) {
+			}
 		}
 		
 		// Restart If Exits

@@ -84,6 +84,8 @@ namespace WindowsProcessesManager
 			}
 			set {
 				base.DefaultItem = value;
+				if (fnt != null)
+					fnt.Dispose();
 				fnt = new Font("Tahoma", 8, value ?
 					FontStyle.Bold : FontStyle.Regular);
 			}
@@ -95,6 +97,7 @@ namespace WindowsProcessesManager
 			}
 			set {
 				base.Enabled = value;
+				sbTextColor.Dispose();
 				if (value) {
 					sbTextColor = new SolidBrush(Color.Black);
 				}

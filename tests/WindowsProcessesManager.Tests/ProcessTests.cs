@@ -78,7 +78,7 @@ namespace WindowsProcessesManager.Tests {
 		}
 
 		[Fact]
-		public void TheCheckStartsAnExitedProcessOnlyWhileRestartIfExitsIsTicked() {
+		public void TheCheckStartsAndAdoptsAnExitedProcessOnlyWhileRestartIfExitsIsTicked() {
 			Process p = Tray.Run("xclock");
 			int[] before = Tray.Ids("xclock");
 			try {
@@ -93,6 +93,7 @@ namespace WindowsProcessesManager.Tests {
 				Tray.Tick(wpm);
 				int[] restarted = Tray.Started("xclock", before);
 				Assert.Single(restarted);
+				Assert.Equal(restarted[0], ((ManagedProcessMenuItem)entry).TargetProcess.Target.Id);
 				Tray.Kill(restarted);
 
 				restart.PerformClick();
