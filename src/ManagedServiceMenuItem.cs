@@ -133,7 +133,7 @@ namespace WindowsProcessesManager
 
             // Dependency lists are built once from the service at construction; services added or
             // removed later do not appear until a new item is built.
-            this.miServicesDependedOn = new WpmMenuItem("Services Depended On", null, Wpm.Icons.ServiceServiceServicesDependedOn);
+            this.miServicesDependedOn = new WpmMenuItem("Services Depended On", null, Wpm.Icons.ServiceServicesDependedOn);
             foreach (ServiceController service in this.scService.ServicesDependedOn)
                 this.miServicesDependedOn.MenuItems.Add(new WpmMenuItem(service.ServiceName, null, Wpm.Icons.ServiceDepend));
 

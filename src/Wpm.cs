@@ -599,11 +599,7 @@ namespace WindowsProcessesManager {
                 }
             }
 
-            /// <summary>
-            /// The property name repeats "Service", but it returns iServiceServicesDependedOn;
-            /// callers must use this exact name.
-            /// </summary>
-            public static Icon ServiceServiceServicesDependedOn {
+            public static Icon ServiceServicesDependedOn {
                 get
                 {
                     return Wpm.iServiceServicesDependedOn;

@@ -173,8 +173,8 @@ namespace WindowsProcessesManager {
 					null,
 					Wpm.Icons.New);
 
-				foreach(System.ServiceProcess.ServiceController u in System.ServiceProcess.ServiceController.GetServices())
-					this.miServices.MenuItems.Add(new ServiceMenuItem(this, u, new EventHandler(this.OnAddToManaged)));
+				foreach(ServiceController sc in ServiceController.GetServices())
+					this.miServices.MenuItems.Add(new ServiceMenuItem(this, sc, new EventHandler(this.OnAddToManaged)));
 
 				this.miRefresh = new WpmMenuItem(
 					"Refresh",
