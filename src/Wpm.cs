@@ -17,11 +17,11 @@ namespace WindowsProcessesManager {
         // Icons
         // Wpm Forms icons
 
-        private static Icon iWpmAbout;
         /// <summary>
         /// Each field below has one matching getter in Icons and one load in InitializeIcons, and
         /// all three must be kept in step when an icon is added or removed.
         /// </summary>
+        private static Icon iWpmAbout;
         private static Icon iWpmAdd;
         private static Icon iWpmCheck;
         private static Icon iWpmConnection;
@@ -123,7 +123,6 @@ namespace WindowsProcessesManager {
                 return strAssemblyCopyRight;
             }
         }
-        // public class Icons
 
         public class Icons {
             public static Icon About {
@@ -634,7 +633,6 @@ namespace WindowsProcessesManager {
                 }
             }
         }
-        // public static void HandleException
 
         public static void HandleException(string message, Exception x) {
             string exceptionMessage = "Error message:";
@@ -649,7 +647,6 @@ namespace WindowsProcessesManager {
             // blocking notice; the method returns only after the user closes it.
             MessageBox.Show(message + Environment.NewLine + exceptionMessage, ApplicationName + " Error", MessageBoxButtons.OK, MessageBoxIcon.Stop);
         }
-        // static Wpm
 
         static Wpm() {
             // Get executing Assembly
@@ -665,11 +662,9 @@ namespace WindowsProcessesManager {
                 if(attribute is AssemblyTitleAttribute)
                     strAssemblyTitle = ((AssemblyTitleAttribute) attribute).Title;
             }
-            // protected static void InitializeIcons
 
             InitializeIcons(exe);
         }
-        // protected static void InitializeIcons
 
         protected static void InitializeIcons(Assembly resoursesAssembly) {
             // Each icon is read from a manifest resource embedded in this assembly, so each name
@@ -770,10 +765,9 @@ namespace WindowsProcessesManager {
                 // ApplicationName is already filled in here because the static constructor reads
                 // the assembly attributes before it calls InitializeIcons. If that order is
                 // reversed, the trace category becomes null.
-                System.Diagnostics.Trace.WriteLine(string.Format("Error initializing icons: {0}", x.ToString()), ApplicationName);
+                Trace.WriteLine(string.Format("Error initializing icons: {0}", x.ToString()), ApplicationName);
             }
         }
-        // static void Main
 
         [STAThread]
         static void Main() {
